@@ -5,8 +5,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Workflow.Activities;
 using System.Workflow.ComponentModel;
-using System.Workflow.ComponentModel.Design;
-using System.Workflow.Activities.Rules;
 using System.CodeDom;
 using System.Text;
 

@@ -212,7 +212,7 @@ namespace DependencyAnalyser
 
 					// Load the assembly.
 					var dependencies = new Dictionary<string, List<string>>();
-					var assembly = Mono.Cecil.AssemblyFactory.GetAssembly(assemblyPath);
+					var assembly = Mono.Cecil.AssemblyDefinition.ReadAssembly(assemblyPath);
 					var usageCache = new Dictionary<string, List<string>>();
 
 					foreach (Mono.Cecil.TypeDefinition type in assembly.MainModule.Types)
