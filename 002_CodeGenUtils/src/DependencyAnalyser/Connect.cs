@@ -45,6 +45,9 @@ namespace DependencyAnalyser
 					// Position 1 places the button first in the item context menu of Solution
 					// Explorer.
 					analyseCommand.AddControl((itemContext as Microsoft.VisualStudio.CommandBars.CommandBarPopup).CommandBar, 1);
+					// The class list has no menu control; the host runs it by its full name,
+					// "DependencyAnalyser.Connect.DependencyAnalyser".
+					commands.AddNamedCommand2(addIn, "DependencyAnalyser", "Class List", "Lists the classes and properties of the solution.", true, 0, ref contextGUIDS, (int)vsCommandStatus.vsCommandStatusSupported + (int)vsCommandStatus.vsCommandStatusEnabled, (int)vsCommandStyle.vsCommandStyleText, vsCommandControlType.vsCommandControlTypeButton);
 				}
 				catch (ArgumentException)
 				{
@@ -138,6 +141,7 @@ namespace DependencyAnalyser
 				if(commandName == "DependencyAnalyser.Connect.DependencyAnalyser")
 				{
 					handled = true;
+					ShowClasses();
 				}
 				else if (commandName == "DependencyAnalyser.Connect.Analyse")
 				{
@@ -198,13 +202,13 @@ namespace DependencyAnalyser
 
 					// Extract namespace
 					var nsSb = new System.Text.StringBuilder();
-					// Reads the name from ten characters after the first "namespace"; a dot ends
-					// it, so "A.B" yields only "A".
+					// Reads the dotted name from ten characters after the first "namespace", so
+					// "A.B" yields "A.B".
 					var nsi = content.IndexOf("namespace");
 					for (int x = nsi; x < nsi+100; x++)
 					{
 						var c = content[x+10];
-						if (char.IsLetterOrDigit(c) || c == '_')
+						if (char.IsLetterOrDigit(c) || c == '_' || c == '.')
 							nsSb.Append(c);
 						else break;
 					}
