@@ -2,7 +2,6 @@
 // show them.
 using System;
 using System.Collections.Generic;
-using EnvDTE;
 
 namespace VisualStudio
 {
