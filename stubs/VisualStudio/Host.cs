@@ -108,7 +108,7 @@ namespace VisualStudio
             var assemblyName = XDocument.Load(projectFile).Descendants().FirstOrDefault(e => e.Name.LocalName == "AssemblyName");
             Properties.List.Add(new Property { Name = "FullPath", Value = Host.WindowsPath(folder) + "\\" });
             Properties.List.Add(new Property { Name = "OutputFileName", Value = (assemblyName == null ? Name : assemblyName.Value) + ".dll" });
-            ProjectItem.AddTree(ProjectItems, folder, projectFile);
+            ProjectItem.AddTree(ProjectItems, folder, System.IO.Path.GetFullPath(projectFile));
         }
 
         public string FileName { get; }
@@ -148,16 +148,16 @@ namespace VisualStudio
         public string get_FileNames(short index) => Path;
 
         // The files and folders under a folder, leaving out bin/, obj/ and the project file.
-        internal static void AddTree(ProjectItems items, string folder, string projectFile)
+        internal static void AddTree(ProjectItems items, string folder, string fullProjectFile)
         {
             foreach (var entry in Directory.GetFileSystemEntries(folder).OrderBy(e => e, StringComparer.Ordinal))
             {
                 var name = System.IO.Path.GetFileName(entry);
-                if (name == "bin" || name == "obj" || entry == System.IO.Path.GetFullPath(projectFile))
+                if (name == "bin" || name == "obj" || entry == fullProjectFile)
                     continue;
                 var item = items.AddFromFile(entry);
                 if (Directory.Exists(entry))
-                    AddTree(item.ProjectItems, entry, projectFile);
+                    AddTree(item.ProjectItems, entry, fullProjectFile);
             }
         }
 

@@ -90,8 +90,6 @@ namespace VisualStudio
 
         public List<T> List { get; } = new List<T>();
 
-        public int Count => List.Count;
-
         public T this[object index] => index is string ? List.First(i => i.Name == (string)index) : List[(int)index - 1];
 
         public IEnumerator GetEnumerator() => List.GetEnumerator();
