@@ -104,11 +104,12 @@ namespace VisualStudio
         {
             FileName = Host.WindowsPath(projectFile);
             Name = System.IO.Path.GetFileNameWithoutExtension(projectFile);
-            var folder = System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(projectFile));
+            var fullProjectFile = System.IO.Path.GetFullPath(projectFile);
+            var folder = System.IO.Path.GetDirectoryName(fullProjectFile);
             var assemblyName = XDocument.Load(projectFile).Descendants().FirstOrDefault(e => e.Name.LocalName == "AssemblyName");
             Properties.List.Add(new Property { Name = "FullPath", Value = Host.WindowsPath(folder) + "\\" });
             Properties.List.Add(new Property { Name = "OutputFileName", Value = (assemblyName == null ? Name : assemblyName.Value) + ".dll" });
-            ProjectItem.AddTree(ProjectItems, folder, System.IO.Path.GetFullPath(projectFile));
+            ProjectItem.AddTree(ProjectItems, folder, fullProjectFile);
         }
 
         public string FileName { get; }
