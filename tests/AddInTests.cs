@@ -20,13 +20,14 @@ namespace CodeGen.Tests
     {
         const string Person = @"namespace Sample.People
 {
+    // The class of people, with a name and a town.
     public partial class Person
     {
         string first, last;
         Address address = new Address();
         public string First { get { return first; } set { first = value; NotifyPropertyChanged(""First""); } }
         public string Last { get { return last; } set { last = value; NotifyPropertyChanged(""Last""); } }
-        public string FullName { get { return First + "" "" + Last; } }
+        public string FullName { get { return First[0] + "". "" + Last; } }
         public string Town { get { return address.City; } }
     }
 }

@@ -63,8 +63,9 @@ namespace CodeGen.Tests
                 " public abstract int Fixed { get; } public virtual int Open { get; set; } }", false);
             Assert.Contains("public Chain Next() {\n        return chain.Next();", code);
             Assert.Contains("chain.Swap(ref a, out b, c);", code);
-            Assert.DoesNotContain("chain.Fixed", code);
-            Assert.DoesNotContain("chain.Open", code);
+            Assert.Contains("return chain.Fixed;", code);
+            Assert.Contains("return chain.Open;", code);
+            Assert.Contains("chain.Open = value;", code);
         }
     }
 }

@@ -18,6 +18,7 @@ namespace CodeGen.Tests
             Assert.True(new Pair<int, string>(1, "a") != new Pair<int, string>(1, "b"));
             Assert.False(new Pair<int, string>(1, "a").Equals((object)new DerivedPair()));
             Assert.Equal(new Pair<int, string>(1, "a").GetHashCode(), new Pair<int, string>(1, "a").GetHashCode());
+            Assert.Equal(new Pair<string, string>(null, "a").GetHashCode(), new Pair<string, string>(null, "a").GetHashCode());
         }
 
         [Fact]

@@ -50,9 +50,9 @@ namespace Garnoza.Extras
 
         public override int GetHashCode()
         {
-            // Either member being null throws here, even though Equals accepts nulls. Multiplying
-            // by 397 keeps (a, b) and (b, a) from usually hashing alike.
-            return this.First.GetHashCode() * 397 ^ this.Second.GetHashCode();
+            // A null member hashes as 0, as Equals accepts nulls. Multiplying by 397 keeps (a, b)
+            // and (b, a) from usually hashing alike.
+            return (this.First == null ? 0 : this.First.GetHashCode()) * 397 ^ (this.Second == null ? 0 : this.Second.GetHashCode());
         }
 
         public static bool operator ==(Pair<T, U> left, Pair<T, U> right)

@@ -25,7 +25,7 @@ namespace Garnoza.Workflow.Example
             var classes = new List<DDW.ClassNode>();
             foreach (var file in files)
             {
-                var lexer = new DDW.Lexer(new StreamReader(file));
+                var lexer = new DDW.Lexer(new StreamReader(new MemoryStream(File.ReadAllBytes(file))));
                 var tokens = lexer.Lex();
                 foreach (var ns in new DDW.Parser(file).Parse(tokens, lexer.StringLiterals).Namespaces)
                     classes.AddRange(ns.Classes);

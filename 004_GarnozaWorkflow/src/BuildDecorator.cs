@@ -158,27 +158,17 @@ namespace Garnoza.Workflow
                         // type-text prefix used for methods.
                         prop.Type = new CodeTypeReference("public " + ((DDW.TypeNode)node.Type).GenericIdentifier);
                         var cname = isStatic ? cn.Name.Identifier : Util.MemberName(cn.Name.Identifier);
+                        // Abstract and virtual accessors forward too, as the wrapped object's
+                        // override does the work.
                         if (node.Getter != null)
                         {
-                            var isAbstract = ((node.Getter.Modifiers & OOL.StorageClassSpec.Abstract) == OOL.StorageClassSpec.Abstract);
-                            var isVirtual = ((node.Getter.Modifiers & OOL.StorageClassSpec.Virtual) == OOL.StorageClassSpec.Virtual);
-                            // Abstract or virtual accessors get no forwarding body, so the emitted
-                            // property keeps the accessor but leaves it empty.
-                            if (!isAbstract && !isVirtual)
-                            {
-                                prop.GetStatements.Add(new CodeSnippetExpression("return " + cname + "." + prop.Name));
-                                Debug.WriteLine("Added delegated getter for property '" + prop.Name + "'.");
-                            }
+                            prop.GetStatements.Add(new CodeSnippetExpression("return " + cname + "." + prop.Name));
+                            Debug.WriteLine("Added delegated getter for property '" + prop.Name + "'.");
                         }
                         if (node.Setter != null)
                         {
-                            var isAbstract = ((node.Setter.Modifiers & OOL.StorageClassSpec.Abstract) == OOL.StorageClassSpec.Abstract);
-                            var isVirtual = ((node.Setter.Modifiers & OOL.StorageClassSpec.Virtual) == OOL.StorageClassSpec.Virtual);
-                            if (!isAbstract && !isVirtual)
-                            {
-                                prop.SetStatements.Add(new CodeSnippetExpression(string.Format("{0}{1}.{2}{3}", string.Empty, cname, prop.Name, " = value")));
-                                Debug.WriteLine("Added delegated setter for property '" + prop.Name + "'.");
-                            }
+                            prop.SetStatements.Add(new CodeSnippetExpression(string.Format("{0}{1}.{2}{3}", string.Empty, cname, prop.Name, " = value")));
+                            Debug.WriteLine("Added delegated setter for property '" + prop.Name + "'.");
                         }
                         Decorator.Members.Add(prop);
                     }

@@ -91,16 +91,13 @@ namespace DDW
             {
                 var property = new PropertyNode { Modifiers = Modifiers(p.Modifiers), Type = Type(p.Type) };
                 property.Names.Add(Name(p.Identifier, null));
-                // Accessors carry the property's abstract and virtual flags beside their own.
-                var inherited = property.Modifiers & (OOL.StorageClassSpec.Abstract | OOL.StorageClassSpec.Virtual);
                 foreach (var a in p.AccessorList?.Accessors ?? default(SyntaxList<AccessorDeclarationSyntax>))
                 {
-                    var accessor = new AccessorNode { Modifiers = Modifiers(a.Modifiers) | inherited };
-                    if (a.IsKind(SyntaxKind.GetAccessorDeclaration)) property.Getter = accessor;
-                    else property.Setter = accessor;
+                    if (a.IsKind(SyntaxKind.GetAccessorDeclaration)) property.Getter = new AccessorNode();
+                    else property.Setter = new AccessorNode();
                 }
                 if (p.ExpressionBody != null)
-                    property.Getter = new AccessorNode { Modifiers = inherited };
+                    property.Getter = new AccessorNode();
                 node.Properties.Add(property);
             }
             foreach (var f in c.Members.OfType<FieldDeclarationSyntax>())
@@ -214,7 +211,6 @@ namespace DDW
 
     public class AccessorNode
     {
-        public OOL.StorageClassSpec Modifiers { get; set; }
     }
 
     public class ParamDeclNode

@@ -108,10 +108,11 @@ namespace DependencyAnalyser
 					// Only enable analyse if we're looking at a .cs file
 					bool ok = true;
 					// One non-.cs file anywhere in the selection hides the command for the whole
-					// selection; an empty selection leaves it enabled.
+					// selection, as does a project or solution node, which has no project item; an
+					// empty selection leaves it enabled.
 					foreach (SelectedItem se in app.DTE.SelectedItems)
 					{
-						if (!se.ProjectItem.get_FileNames(1).EndsWith(".cs"))
+						if (se.ProjectItem == null || !se.ProjectItem.get_FileNames(1).EndsWith(".cs"))
 							ok = false;
 					}
 					if (ok)
@@ -178,12 +179,17 @@ namespace DependencyAnalyser
 					var classList = new List<string>();
 					var classFileName = se.ProjectItem.get_FileNames(1);
 					var content = System.IO.File.ReadAllText(classFileName);
-					// Every occurrence of "class" is collected, including ones in comments,
-					// strings or longer words, and the name is read from six characters after the
-					// match. The inner loop can run past the end of the text and throw, which the
-					// outer catch reports.
+					// Every word "class" before white space is collected, but not one on a line
+					// after "//", "/*" or a quote, nor on a block comment's "*" line, and the name is
+					// read from six characters after the match. The inner loop can run past the end
+					// of the text and throw, which the outer catch reports.
 					for (int i = 0; (i = content.IndexOf("class", i)) != -1; i++)
 					{
+						var lineStart = content.LastIndexOf('\n', i) + 1;
+						var before = content.Substring(lineStart, i - lineStart);
+						if ((i > 0 && (char.IsLetterOrDigit(content[i - 1]) || content[i - 1] == '_')) || !char.IsWhiteSpace(content, i + 5)
+							|| before.Contains("/") || before.Contains("\"") || before.TrimStart().StartsWith("*"))
+							continue;
 						var sb = new System.Text.StringBuilder();
 						for (int x = 0; x < 100; x++)
 						{
@@ -235,8 +241,9 @@ namespace DependencyAnalyser
 
 						foreach (Mono.Cecil.PropertyDefinition prop in type.Properties)
 						{
-							// A property without a getter has a null GetMethod, which throws here
-							// and abandons the whole file.
+							// A property without a getter, or with an abstract one, reads nothing.
+							if (prop.GetMethod == null || !prop.GetMethod.HasBody)
+								continue;
 							var i = prop.GetMethod.Body;
 							for (int x = 0; x < i.Instructions.Count; x++)
 							{
@@ -245,12 +252,14 @@ namespace DependencyAnalyser
 								{
 									var opStr = ins.Operand.ToString();
 									// Operand text of a method reference ends in "::get_Name()";
-									// the part after "::" identifies the getter called.
+									// the part after "::" identifies the getter called. A getter
+									// with parameters, such as an indexer's get_Item(System.Int32),
+									// reads no property.
 									var index = opStr.LastIndexOf("::");
 									if (index != -1)
 									{
 										var content2 = opStr.Substring(index+2);
-										if (content2.StartsWith("get_"))
+										if (content2.StartsWith("get_") && content2.EndsWith("()"))
 										{
 											// This is a dependency.
 											var propName = content2.Replace("get_", "").Replace("()", "");
@@ -310,18 +319,18 @@ namespace DependencyAnalyser
 						
 						// Write the supporting file.
 						var fileName = System.IO.Path.GetFileName(classFileName);
-						// Every dot in the file name is replaced, so "Person.cs" becomes
+						// The marker goes before the last dot, so "Person.cs" becomes
 						// "Person.Deps.cs".
-						var supportName = fileName.Replace(".", ".Deps.");
-						// Replace acts on the whole path, so a folder that contains the same text
-						// as the file name is changed as well.
-						var supportPath = classFileName.Replace(fileName, supportName);
+						var supportName = fileName.Insert(fileName.LastIndexOf('.'), ".Deps");
+						// Only the file name at the end of the path is replaced.
+						var supportPath = classFileName.Remove(classFileName.Length - fileName.Length) + supportName;
 
 						var currentAssembly = System.Reflection.Assembly.GetExecutingAssembly();
 						// The resource name must match the embedded template's namespace and file
 						// name exactly, or the stream is null and reading it throws.
 						var sr = new System.IO.StreamReader(currentAssembly.GetManifestResourceStream("CodeGenUtils.DependencyAnalyser.Template.txt"));
 						var txt = sr.ReadToEnd();
+						sr.Dispose();
 						txt = txt.Replace("<%Class%>", classList[0]);
 						txt = txt.Replace("<%Namespace%>", ns);
 						var depsSb = new System.Text.StringBuilder();

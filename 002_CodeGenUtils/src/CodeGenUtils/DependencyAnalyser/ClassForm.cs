@@ -94,7 +94,7 @@ namespace CodeGenUtils.DependencyAnalyser
 				var fileName = pi.get_FileNames(1);
 				try
 				{
-					var lexer = new DDW.Lexer(new System.IO.StreamReader(fileName));
+					var lexer = new DDW.Lexer(new System.IO.StreamReader(new System.IO.MemoryStream(System.IO.File.ReadAllBytes(fileName))));
 					var tokens = lexer.Lex();
 					var parser = new DDW.Parser(string.Empty);
 					var cu = parser.Parse(tokens, lexer.StringLiterals);
