@@ -180,9 +180,9 @@ namespace DependencyAnalyser
 					var classFileName = se.ProjectItem.get_FileNames(1);
 					var content = System.IO.File.ReadAllText(classFileName);
 					// Every word "class" before white space is collected, but not one on a line
-					// after "//", "/*" or a quote, nor on a block comment's "*" line, and the name is
-					// read from six characters after the match. The inner loop can run past the end
-					// of the text and throw, which the outer catch reports.
+					// after a "/" (as in "//" and "/*") or a quote, nor on a block comment's "*"
+					// line, and the name is read from six characters after the match. The inner loop
+					// can run past the end of the text and throw, which the outer catch reports.
 					for (int i = 0; (i = content.IndexOf("class", i)) != -1; i++)
 					{
 						var lineStart = content.LastIndexOf('\n', i) + 1;
