@@ -29,10 +29,10 @@ namespace Garnoza.Extras
             foreach (ProjectItem item in projectItems)
             {
                 // Index 1 asks for the item's first file name; a null result makes ToLower throw.
-                var filenames = item.get_FileNames(1) as string;
-                if (filenames.ToLower().EndsWith(".cs"))
+                var fileName = item.get_FileNames(1);
+                if (fileName.ToLower().EndsWith(".cs"))
                 {
-                    yield return filenames;
+                    yield return fileName;
                 }
 
                 foreach (var f in GetFiles(item.ProjectItems))
@@ -125,7 +125,7 @@ namespace Garnoza.Extras
             // window.
             var docs = app.Documents.Cast<Document>().Where(d => d.FullName == filename);
 
-            var doc = docs.Count() == 0 ? app.OpenFile("{7651A701-06E5-11D1-8EBD-00A0C90F26EA}", filename).Document : docs.First();
+            var doc = docs.Count() == 0 ? app.OpenFile(Constants.vsViewKindCode, filename).Document : docs.First();
             try
             {
                 doc.Activate();
@@ -143,7 +143,7 @@ namespace Garnoza.Extras
 
         public static void OpenAndReformat(DTE2 app, string filename, bool saveAndClose)
         {
-            app.OpenFile("{7651A701-06E5-11D1-8EBD-00A0C90F26EA}", filename).Visible = true;
+            app.OpenFile(Constants.vsViewKindCode, filename).Visible = true;
             try
             {
                 app.ExecuteCommand("Edit.FormatDocument", "");
