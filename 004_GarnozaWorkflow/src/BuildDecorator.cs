@@ -141,7 +141,7 @@ namespace Garnoza.Workflow
                         if (isStatic) prop.Attributes |= MemberAttributes.Static;
                         var cname = isStatic ? cn.Name.Identifier : Util.MemberName(cn.Name.Identifier);
                         prop.GetStatements.Add(new CodeSnippetExpression("return " + cname + "." + prop.Name));
-                        prop.SetStatements.Add(new CodeSnippetExpression(string.Format("{0}{1}.{2}{3}", string.Empty, cname, prop.Name, " = value")));
+                        prop.SetStatements.Add(new CodeSnippetExpression(cname + "." + prop.Name + " = value"));
                         Decorator.Members.Add(prop);
                     }
                 }
@@ -167,7 +167,7 @@ namespace Garnoza.Workflow
                         }
                         if (node.Setter != null)
                         {
-                            prop.SetStatements.Add(new CodeSnippetExpression(string.Format("{0}{1}.{2}{3}", string.Empty, cname, prop.Name, " = value")));
+                            prop.SetStatements.Add(new CodeSnippetExpression(cname + "." + prop.Name + " = value"));
                             Debug.WriteLine("Added delegated setter for property '" + prop.Name + "'.");
                         }
                         Decorator.Members.Add(prop);
