@@ -58,7 +58,7 @@ namespace ViewportAdornment1 {
             return count;
         }
 
-        public Calculators PerFormCalculate() {
+        public Calculators PerformCalculate() {
             Calculators calc = default(Calculators);
             calc.classes = 0;
             calc.namespaces = 0;
@@ -142,11 +142,8 @@ namespace ViewportAdornment1 {
             var streamReader = new StreamReader(memoryStream);
             var lexer = new Lexer(streamReader);
             TokenCollection tokens = lexer.Lex();
-            Parser p = null;
-            CompilationUnitNode unit = null;
-            p = new Parser("CurrentFile");
-            unit = p.Parse(tokens, lexer.StringLiterals);
-            return unit;
+            Parser p = new Parser("CurrentFile");
+            return p.Parse(tokens, lexer.StringLiterals);
         }
 
         /// <summary>

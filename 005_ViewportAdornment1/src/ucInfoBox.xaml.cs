@@ -36,7 +36,7 @@ namespace ViewportAdornment1 {
         /// scan and, for C#, a full parse of the text.
         /// </summary>
         public void UpdateInfo(CodeInfoTracker info) {
-            _calculator = info.PerFormCalculate();
+            _calculator = info.PerformCalculate();
             txtNoLines.Text = String.Format("No of Lines : {0}", _calculator.no_of_lines);
             txtNoCharacters.Text = String.Format("No of Characters : {0}", _calculator.no_of_characters);
             txtFileSize.Text = String.Format("Total File Size : {0}", _calculator.totalfilesize);
