@@ -35,8 +35,8 @@ namespace DependencyAnalyser
 				try
 				{
 					Microsoft.VisualStudio.CommandBars.CommandBars cb = app.CommandBars as Microsoft.VisualStudio.CommandBars.CommandBars;
-					Microsoft.VisualStudio.CommandBars.CommandBar sourceControlContext = cb["Context Menus"];
-					Microsoft.VisualStudio.CommandBars.CommandBarControl projectSolutionContext = sourceControlContext.Controls["Project and Solution Context Menus"];
+					Microsoft.VisualStudio.CommandBars.CommandBar contextMenus = cb["Context Menus"];
+					Microsoft.VisualStudio.CommandBars.CommandBarControl projectSolutionContext = contextMenus.Controls["Project and Solution Context Menus"];
 					Microsoft.VisualStudio.CommandBars.CommandBarControl itemContext = (projectSolutionContext as Microsoft.VisualStudio.CommandBars.CommandBarPopup).Controls["Item"];
 					// Registered as supported and enabled; 206 selects the icon shown beside the
 					// text. The command's full name becomes "DependencyAnalyser.Connect.Analyse",
@@ -244,10 +244,10 @@ namespace DependencyAnalyser
 							// A property without a getter, or with an abstract one, reads nothing.
 							if (prop.GetMethod == null || !prop.GetMethod.HasBody)
 								continue;
-							var i = prop.GetMethod.Body;
-							for (int x = 0; x < i.Instructions.Count; x++)
+							var body = prop.GetMethod.Body;
+							for (int x = 0; x < body.Instructions.Count; x++)
 							{
-								var ins = i.Instructions[x];
+								var ins = body.Instructions[x];
 								if (ins.Operand != null)
 								{
 									var opStr = ins.Operand.ToString();
@@ -258,11 +258,11 @@ namespace DependencyAnalyser
 									var index = opStr.LastIndexOf("::");
 									if (index != -1)
 									{
-										var content2 = opStr.Substring(index+2);
-										if (content2.StartsWith("get_") && content2.EndsWith("()"))
+										var calledMember = opStr.Substring(index+2);
+										if (calledMember.StartsWith("get_") && calledMember.EndsWith("()"))
 										{
 											// This is a dependency.
-											var propName = content2.Replace("get_", "").Replace("()", "");
+											var propName = calledMember.Replace("get_", "").Replace("()", "");
 											if (usageCache.ContainsKey(propName))
 											{
 												if (!usageCache[prop.Name].Contains(propName))
@@ -277,7 +277,7 @@ namespace DependencyAnalyser
 												// "a.b.C".
 												for (int pos = x - 1; pos >= 0; pos--)
 												{
-													var stackInstruction = i.Instructions[pos];
+													var stackInstruction = body.Instructions[pos];
 													if (stackInstruction.OpCode.Name == "ldfld")
 													{
 														var propOpStr = stackInstruction.Operand.ToString();
