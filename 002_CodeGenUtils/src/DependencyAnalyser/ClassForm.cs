@@ -135,9 +135,9 @@ namespace CodeGenUtils.DependencyAnalyser
 			}
 			// Runs for every item, not only .cs files, so folders and nested items are searched
 			// too.
-			foreach (ProjectItem item2 in pi.ProjectItems)
+			foreach (ProjectItem child in pi.ProjectItems)
 			{
-				this.ProcessProjectItem(item2);
+				this.ProcessProjectItem(child);
 			}
 		}
 
