@@ -69,7 +69,7 @@ namespace CodeGenUtils.DependencyAnalyser
 		private void FindClasses()
 		{
 			// Find all the classes.
-			var sol = (Solution2)app.Solution;
+			var sol = app.Solution;
 			foreach (Project p in sol.Projects)
 			{
 				foreach (ProjectItem pi in p.ProjectItems)

@@ -409,7 +409,7 @@ namespace DependencyAnalyser
 
 		private EnvDTE.Project GetProject(EnvDTE.SelectedItem se)
 		{
-			foreach (Project p in ((EnvDTE._Solution)app.DTE.Solution).Projects)
+			foreach (Project p in app.DTE.Solution.Projects)
 			{
 				if (ContainItem(p, p.ProjectItems, se.ProjectItem))
 					return p;
