@@ -223,7 +223,7 @@ namespace DDW
 
 namespace OOL
 {
-    // The modifiers of types, members and accessors; internal is Assembly.
+    // The modifiers of types and members; internal is Assembly.
     [Flags]
     public enum StorageClassSpec
     {
